@@ -267,9 +267,9 @@ public class AssetMgr
         {
             string ttfstr = "fonts.unity3d";
             string v = "";
-            if (fileVdataMap.ContainsKey(ttfstr))
+            if (GetFileBundleInfoAllName(ttfstr) != null)
             {
-                v = fileVdataMap.Get(ttfstr).vData;
+                v = GetFileBundleInfoAllName(ttfstr).vData;
             }
             LoaderBytesVO tloader = LoadWeb(ttfstr, v, typeof(AssetBundle), LoadTtfCom, null);
             if (tloader != null)
