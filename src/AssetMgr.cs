@@ -927,6 +927,7 @@ public class AssetMgr
         string resName = loaderBytesVO.resName;
         ModelDic[resName] = loaderBytesVO;
         List<Action<LoaderBytesVO>> listCallback = modelComFunDic[resName];
+        modelComFunDic.Remove(resName);
         for (int a = 0; a < listCallback.Count; a++)
         {
             listCallback[a](loaderBytesVO);
