@@ -423,7 +423,7 @@ public abstract class BasePrefab:PrefabObject
 
 		GameObject g = ui.GetChild(name);
 
-		if(transform!=null)
+		if(g!=null)
 		{
 			p = new PrefabObject(g);
 			prefabObjectMap.Put(name,p);
