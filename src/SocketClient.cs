@@ -222,11 +222,11 @@ public class SocketClient
 			
 			ReceiveThread = new Thread(ReceiveSorket);
 			ReceiveThread.IsBackground = true;
+			isRs = true;
 			ReceiveThread.Start(m_socket);
 			//执行连接回调
 			if(m_socket.Connected)
 			{
-				isRs = true;
 				ConnectrRs("onConnect");
 			}
 			else
