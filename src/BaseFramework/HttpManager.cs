@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -25,12 +26,7 @@ namespace BaseFramework
 			}
 			else
 			{
-				List<string> query = new List<string>();
-				foreach (KeyValuePair<string, string> kv in fields)
-				{
-					query.Add(Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value));
-				}
-				www = UnityWebRequest.Get(url + "?" + string.Join("&", query));
+				www = UnityWebRequest.Get(url + "?" + Encoding.UTF8.GetString(UnityWebRequest.SerializeSimpleForm(fields)));
 			}
 			yield return www.SendWebRequest();
 			if (www.isNetworkError || www.isHttpError)

@@ -50,12 +50,17 @@ namespace UnityEngine.Networking
 		//表单POST
 		public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
 		{
+			return new UnityWebRequest { url = uri, method = "POST", body = SerializeSimpleForm(formFields) };
+		}
+
+		public static byte[] SerializeSimpleForm(Dictionary<string, string> formFields)
+		{
 			List<string> fields = new List<string>();
 			foreach (KeyValuePair<string, string> kv in formFields)
 			{
 				fields.Add(Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value));
 			}
-			return new UnityWebRequest { url = uri, method = "POST", body = Encoding.UTF8.GetBytes(string.Join("&", fields)) };
+			return Encoding.UTF8.GetBytes(string.Join("&", fields));
 		}
 
 		public bool isDone

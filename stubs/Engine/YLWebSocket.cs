@@ -62,7 +62,6 @@ namespace YLWebSocket
 				Post(() => onConnected?.Invoke());
 			};
 			ws.OnMessage += (s, e) => Post(() => onReceived?.Invoke(e.RawData));
-			ws.OnError += (s, e) => Closed();
 			ws.OnClose += (s, e) => Closed();
 			ws.ConnectAsync();
 		}
