@@ -45,7 +45,7 @@ public class GameTest : IDisposable
 		server.Start();
 	}
 
-	public void Dispose()
+	public virtual void Dispose()
 	{
 		server.Stop();
 	}

@@ -20,6 +20,12 @@ public class SocketTests : GameTest
 		game.Start();
 	}
 
+	public override void Dispose()
+	{
+		game.Stop();
+		base.Dispose();
+	}
+
 	void OnData(int index, int cmdId, byte[] data)
 	{
 		got.Add(index + ":" + cmdId + ":" + (data == null ? "" : Encoding.UTF8.GetString(data)));
