@@ -104,14 +104,6 @@ namespace FairyGUI
 			Add(0, 0, callback);
 		}
 
-		public bool Exists(TimerCallback callback)
-		{
-			lock (items)
-			{
-				return items.ContainsKey(callback);
-			}
-		}
-
 		public void Remove(TimerCallback callback)
 		{
 			lock (items)

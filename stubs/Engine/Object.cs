@@ -197,16 +197,6 @@ namespace UnityEngine
 			get { return gameObject.transform; }
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return gameObject.GetComponent(type);
-		}
-
-		public T GetComponent<T>() where T : Component
-		{
-			return gameObject.GetComponent<T>();
-		}
-
 		internal override void OnDestroy()
 		{
 			base.OnDestroy();
@@ -239,7 +229,6 @@ namespace UnityEngine
 		public Transform parent
 		{
 			get { return parentT; }
-			set { SetParent(value); }
 		}
 
 		public Transform root

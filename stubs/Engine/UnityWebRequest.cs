@@ -34,7 +34,6 @@ namespace UnityEngine.Networking
 		public string url;
 		public string method = "GET";
 		public DownloadHandler downloadHandler = new DownloadHandler();
-		public long responseCode;
 		public string error;
 		public bool isNetworkError;
 		public bool isHttpError;
@@ -110,8 +109,6 @@ namespace UnityEngine.Networking
 
 		private void Read(WebResponse res)
 		{
-			HttpWebResponse http = res as HttpWebResponse;
-			responseCode = http == null ? 200 : (long)http.StatusCode;
 			MemoryStream ms = new MemoryStream();
 			byte[] buf = new byte[8192];
 			using (Stream s = res.GetResponseStream())
