@@ -131,6 +131,20 @@ public class SocketTests : GameTest
 		c.SendData(Frame(1, 5, "abc"));
 		Assert.True(Frames(() => { c.ExtendsRecvFun(); return got.Count > 0; }));
 		Assert.Equal(new[] { "1:5:abc" }, got);
+		// messages that arrive within one frame come out oldest first, and a frame split over two is joined
+		for (int r = 2; r < 5; r++)
+		{
+			for (int i = 1; i < 5; i++)
+				c.SendData(Frame(r * 10 + i, 5, "m"));
+			Thread.Sleep(300);
+			Assert.True(Frames(() => { c.ExtendsRecvFun(); return got.Count == r * 4 - 3; }));
+		}
+		byte[] split = Frame(50, 7, "xyz");
+		c.SendData(split.Take(4).ToArray());
+		c.SendData(split.Skip(4).ToArray());
+		Assert.True(Frames(() => { c.ExtendsRecvFun(); return got.Count == 14; }));
+		Assert.Equal(new[] { "1:5:abc", "21:5:m", "22:5:m", "23:5:m", "24:5:m", "31:5:m", "32:5:m", "33:5:m", "34:5:m",
+			"41:5:m", "42:5:m", "43:5:m", "44:5:m", "50:7:xyz" }, got);
 
 		c.Reconnection();
 		c.Close();

@@ -1,5 +1,5 @@
 // Stand-in for the YLWebSocket plug-in. It hands on to WebSocketSharp's client; its events are raised on
-// the main thread, in a frame, through FairyGUI's Timers.
+// the main thread, in a frame, through FairyGUI's Timers, in the order they arrived.
 using System;
 using System.Collections.Generic;
 using FairyGUI;
@@ -38,6 +38,7 @@ namespace YLWebSocket
 		public readonly string address;
 		private volatile State mState = State.None;
 		private WebSocketSharp.WebSocket ws;
+		private Queue<Action> events = new Queue<Action>();
 		public event Action onConnected;
 		public event Action onClosed;
 		public event Action<byte[]> onReceived;
@@ -88,9 +89,29 @@ namespace YLWebSocket
 			mState = State.Closed;
 		}
 
-		private static void Post(Action a)
+		private void Post(Action a)
 		{
-			Timers.inst.Add(0, 1, p => a());
+			lock (events)
+			{
+				events.Enqueue(a);
+			}
+			Timers.inst.Add(0, 1, Raise);
+		}
+
+		//Timers不保证顺序, 事件按到达的顺序发出
+		private void Raise(object param)
+		{
+			while (true)
+			{
+				Action a;
+				lock (events)
+				{
+					if (events.Count == 0)
+						return;
+					a = events.Dequeue();
+				}
+				a();
+			}
 		}
 	}
 }
