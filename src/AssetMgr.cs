@@ -395,6 +395,10 @@ public class AssetMgr
                                 StaticLoadingResWin.instance.OnUpdateErrFailed("版本号不对应,请下载最新app");
                                 yield break;
                             }
+                            if (fvc2 < fvc)
+                            {
+                                break;
+                            }
 
                         }
                     }

@@ -31,6 +31,7 @@ public class GameTest : IDisposable
 		Directory.SetCurrentDirectory(root);
 		Application.persistentDataPath = root + "/data";
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		Application.version = "1.0";
 		foreach (Type t in new[] { typeof(AssetMgr), typeof(PrefabMgr), typeof(Component), typeof(MonoBehaviour), typeof(GameFGUI), typeof(GameFGUI<StaticLoadingResWin>), typeof(GameFGUI<LoadingWin>), typeof(GameFGUI<StaticLoadingWin>) })
 		{
 			Reset(t, null);

@@ -89,12 +89,18 @@ public class StartUpTests : GameTest
 	[Fact]
 	public void NewerBundleVersionOrMobileDataDownloadsNothing()
 	{
-		Publish("9.9_2_1", "1.1");
-		Start("版本号不对应");
+		// a lower part decides, the later parts do not matter
+		Application.version = "2.3.1";
+		foreach (string v in new[] { "2.4.0", "2.3.2" })
+		{
+			logs.Clear();
+			Publish("9.9_2_1", v);
+			Start("版本号不对应");
+		}
 		Assert.Equal(StaticLoadingResWin.instance, GameFGUI.front);
 
 		logs.Clear();
-		var files = Publish();
+		var files = Publish("9.9_2_1", "2.2.5");
 		Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
 		Start("使用移动网络");
 		Frames(() => false, 20);
@@ -149,5 +155,13 @@ public class StartUpTests : GameTest
 		Assert.False(Logged("LoadDataPath==" + Data + "protos.bytes"));
 		Assert.False(File.Exists(Data + "protos.bytes"));
 		Assert.Equal("message Login {}", System.Text.Encoding.UTF8.GetString(AssetMgr.GetWWWProto("protos/login")));
+		Assert.False(File.Exists(Data + "files-temp.txt"));
+
+		// a native start after it downloads what the data folder lacks
+		Write("web/version.txt", "9.9_2_1");
+		AssetMgr.isLuaUpdate = false;
+		logs.Clear();
+		Start();
+		Assert.Equal(files["protos.bytes"], File.ReadAllBytes(Data + "protos.bytes"));
 	}
 }

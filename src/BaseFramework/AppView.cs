@@ -15,6 +15,11 @@ namespace BaseFramework
 		{
 			Debug.Log("AssetMgr init complete");
 			AssetMgr.isLuaUpdate = true;
+			//边玩边更新没有校验文件, 不写files-temp
+			if (AppConst.DynamicUpdate)
+			{
+				AssetMgr.fileByte = null;
+			}
 			AssetMgr.BeginDownload();
 		}
 
