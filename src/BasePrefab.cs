@@ -158,6 +158,13 @@ public abstract class BasePrefab:PrefabObject
 		}
 		visible = true;
 		OnShown();
+		//ShowData的回调只调一次
+		if (showComFun != null)
+		{
+			Action comFun = showComFun;
+			showComFun = null;
+			comFun();
+		}
 	}
 
 	//预加载prefab队列
@@ -419,6 +426,7 @@ public abstract class BasePrefab:PrefabObject
 			{
 				return p;
 			}
+			p = null;
 		}
 
 		GameObject g = ui.GetChild(name);

@@ -47,15 +47,16 @@ public class PrefabTests : GameTest
 	{
 		PublishBag();
 		Bag w = new Bag();
-		w.Show();
+		w.ShowData(1, () => w.calls.Add("com"));
 		string[] loads = logs.Where(l => l.Contains("LoadDataPath==" + Data + "prefabs")).ToArray();
 		Assert.Equal(new[] { "dep1", "dep2", "bag" }, loads.Select(l => l.Split('@')[2].Split('.')[0]));
-		Assert.Equal(new[] { "InitUI", "OnShown" }, w.calls);
+		Assert.Equal(new[] { "InitUI", "OnShown", "com" }, w.calls);
 		Assert.Same(w.transform, w.ui.transform.parent);
 		Assert.Equal("Bag", w.gameObject.name);
 		Assert.Equal("Window", w.transform.parent.gameObject.name);
 		w.Show();
-		Assert.Equal(3, w.calls.Count);
+		w.ShowData(2, () => w.calls.Add("com"));
+		Assert.Equal("InitUI OnShown com OnShown OnShown com", string.Join(" ", w.calls));
 		w.Hide();
 		Assert.False(w.visible);
 
@@ -84,7 +85,9 @@ public class PrefabTests : GameTest
 		Assert.True(Frames(() => w.ui != null));
 		Assert.Equal(2, w.loadingWin.index);
 		Assert.True(w.loadingWin.isDispose && !w.loadingWin.isShow);
+		LoaderBytesVO bag = w.loadingWin.loader;
 		w.Dispose();
+		Assert.Null(bag.data);
 
 		Bag late = new Bag { isShowLoading = true, loadingWin = new LuaLoadingWin() };
 		late.Show();
@@ -152,6 +155,14 @@ public class PrefabTests : GameTest
 		w.DestroyChild("a/b");
 		Assert.True(b.gameObject == null);
 		Assert.Null(w.GetChild("a/b"));
+		// destroyed another way: null, then a fresh wrapper for a new child of that name
+		new GameObject("b").transform.SetParent(a.transform);
+		Assert.NotNull(w.GetChild("a/b"));
+		GameObjectUtils.DisposePrefabChildren(a);
+		Assert.Null(w.GetChild("a/b"));
+		GameObject b2 = new GameObject("b");
+		b2.transform.SetParent(a.transform);
+		Assert.Same(b2, w.GetChild("a/b").gameObject);
 	}
 
 	[Fact]

@@ -32,6 +32,12 @@ namespace BaseFramework
 				return;
 			}
 			ResMap.Remove(path);
+			//网上加载的不在AssetMgr的缓存里, 这里释放
+			LoaderBytesVO loader = LoaderMap.Get(path);
+			if (loader != null)
+			{
+				loader.Dispose();
+			}
 			LoaderMap.Remove(path);
 			AssetMgr.RemoveLoad(path);
 		}
