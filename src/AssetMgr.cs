@@ -267,9 +267,10 @@ public class AssetMgr
         {
             string ttfstr = "fonts.unity3d";
             string v = "";
-            if (GetFileBundleInfoAllName(ttfstr) != null)
+            FileVdataInfo fv = GetFileBundleInfoAllName(ttfstr);
+            if (fv != null)
             {
-                v = GetFileBundleInfoAllName(ttfstr).vData;
+                v = fv.vData;
             }
             LoaderBytesVO tloader = LoadWeb(ttfstr, v, typeof(AssetBundle), LoadTtfCom, null);
             if (tloader != null)
