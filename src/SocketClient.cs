@@ -156,9 +156,10 @@ public class SocketClient
 				try
 				{
 					IPHostEntry e = Dns.GetHostEntry(strHost);
-					// The endpoint uses the first resolved address. The loop below only logs each
-					// address and notes whether any is IPv6, which picks the socket family.
+					// The endpoint uses the first resolved address, and its family picks the socket's.
+					// The loop below only logs each address.
 					ip = new IPEndPoint(e.AddressList[0], nPort);
+					isIPv6 = ip.AddressFamily == AddressFamily.InterNetworkV6;
 					for (int i = 0; i < e.AddressList.Length; i++)
 					{
 						if (e.AddressList[i].AddressFamily == AddressFamily.InterNetwork) //IPv4
@@ -168,7 +169,6 @@ public class SocketClient
 						else if (e.AddressList[i].AddressFamily == AddressFamily.InterNetworkV6) //IPv6
 						{
 							Debug.Log(e.AddressList[i].ToString());
-							isIPv6 = true;
 						}
 					}
 
@@ -223,6 +223,7 @@ public class SocketClient
 			ReceiveThread = new Thread(ReceiveSorket);
 			ReceiveThread.IsBackground = true;
 			isRs = true;
+			cDataBuff = null;
 			ReceiveThread.Start(m_socket);
 			//执行连接回调
 			if(m_socket.Connected)
@@ -485,6 +486,12 @@ public class SocketClient
 			return;
 		}
 
+		if (data.Length < cmdItemLength + 10)
+		{
+			cDataBuff = data;
+			return;
+		}
+
 		int dl = data.Length;
 		// Frames with a command id of 0 or less are consumed but never queued.
 		if (cmdStatus > 0)
@@ -492,11 +499,6 @@ public class SocketClient
 			ProtobufMsg msg = null;
 			if (cmdItemLength > 0)
 			{
-				if (data.Length < cmdItemLength + 10)
-				{
-					cDataBuff = data;
-					return;
-				}
 				byte[] dataList = new byte[cmdItemLength];
 				Array.Copy(data, 10, dataList, 0, cmdItemLength);
 				msg = new ProtobufMsg(shortIndex, cmdStatus, dataList);
@@ -600,8 +602,8 @@ public class SocketClient
 				if (m_socket.Connected)
 				{
 					m_socket.Shutdown(SocketShutdown.Both);
-					m_socket.Close();
 				}
+				m_socket.Close();
 
 				m_socket = null;
 			}

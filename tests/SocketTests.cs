@@ -65,13 +65,28 @@ public class SocketTests : GameTest
 		Thread.Sleep(300);
 		c.ExtendsRecvFun();
 		Assert.Equal("6:9:ok", got.Last());
+		// a command 0 frame whose body comes in a later read is skipped whole
+		byte[] zero = Frame(7, 0, "zero");
+		c.SendData(zero.Take(12).ToArray());
+		Thread.Sleep(300);
+		c.SendData(zero.Skip(12).Concat(Frame(8, 9, "next")).ToArray());
+		Thread.Sleep(300);
+		c.ExtendsRecvFun();
+		Assert.Equal("8:9:next", got.Last());
 
 		c.Reconnection();
 		Assert.Single(rs);
+		// part of a frame left from the old connection does not come before the new one's
+		c.SendData(split.Take(4).ToArray());
+		Thread.Sleep(300);
 		c.Close();
 		Assert.False(c.IsOpen());
 		c.Reconnection();
 		Assert.Equal(new[] { "onConnect", "onClose", "onConnect" }, rs);
+		c.SendData(Frame(9, 9, "new"));
+		Thread.Sleep(300);
+		c.ExtendsRecvFun();
+		Assert.Equal("9:9:new", got.Last());
 		c.Close();
 	}
 
