@@ -33,7 +33,8 @@ public abstract class BasePrefab:PrefabObject
 	public PrefabObject ui;
 
 	/// <summary>
-	/// Next entry of prefabList to load. Dispose resets it only when pathUrl is set.
+	/// Next entry of prefabList to load. Dispose resets it only when pathUrl is set; a load callback
+	/// that finds the object disposed resets it too.
 	/// </summary>
 	private int prefabListIndex;
 	private Action showComFun;
@@ -215,7 +216,7 @@ public abstract class BasePrefab:PrefabObject
 
         PrefabMgr.AddRes(obj.resName,obj);
 
-        // If disposed while loading, the resource just added is removed again and the chain stops,
+        // If disposed while loading, the resources added so far are removed again and the chain stops,
         // so CreatePane never runs.
         if (isDispose)
 		{
@@ -226,7 +227,12 @@ public abstract class BasePrefab:PrefabObject
 					loadingWin.Hide();
 				}
 			}
+			for (int i = 0; i < prefabListIndex - 1; i++)
+			{
+				PrefabMgr.RemoveRes(AppConst.PrefabsPath + prefabList[i]);
+			}
 			PrefabMgr.RemoveRes(obj.resName);
+			prefabListIndex = 0;
 			return;
 		}
 		//不是自己执行回一个节点
@@ -283,7 +289,12 @@ public abstract class BasePrefab:PrefabObject
 
         if (isDispose)
 		{
+			for (int i = 0; i < prefabList.Count; i++)
+			{
+				PrefabMgr.RemoveRes(AppConst.PrefabsPath + prefabList[i]);
+			}
 			PrefabMgr.RemoveRes(obj.resName);
+			prefabListIndex = 0;
 			return;
 		}
 		//不是自己执行回调
@@ -314,7 +325,7 @@ public abstract class BasePrefab:PrefabObject
 	{
 		prefabObjectMap.Clear();
 		// Before loading has finished, only the flag is set. The pending load callback sees it and
-		// removes its resource.
+		// removes the resources added so far.
 		if (!isInit)
 		{
 			isDispose = true;

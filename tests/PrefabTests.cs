@@ -95,6 +95,16 @@ public class PrefabTests : GameTest
 		Assert.True(Frames(() => !late.loadingWin.isShow));
 		Assert.Empty(PrefabMgr.ResMap);
 		Assert.Null(late.ui);
+		// disposed while the second entry or its own prefab loads: the entries added before go too
+		foreach (int added in new[] { 1, 2 })
+		{
+			Bag mid = new Bag { isShowLoading = true, loadingWin = new LuaLoadingWin() };
+			mid.Show();
+			Assert.True(Frames(() => PrefabMgr.ResMap.Count == added));
+			mid.Dispose();
+			Assert.True(Frames(() => !mid.loadingWin.isShow));
+			Assert.Empty(PrefabMgr.ResMap);
+		}
 	}
 
 	[Fact]
