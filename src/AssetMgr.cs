@@ -43,7 +43,9 @@ public class AssetMgr
 
     public static string GetWWWStreamingAssetsPath()
     {
-#if UNITY_ANDROID || !UNITY_EDITOR
+#if UNITY_ANDROID && !UNITY_EDITOR
+        return Application.streamingAssetsPath + "/";//安卓的路径自带jar:file://
+#elif UNITY_ANDROID || !UNITY_EDITOR
         return "file://" + Application.streamingAssetsPath + "/";
 #else
         return "file:///" + Directory.GetParent(Application.streamingAssetsPath).FullName + "/StreamingAssets/";
@@ -231,7 +233,7 @@ public class AssetMgr
         {
             if (AppConst.isWeb || AppConst.isHH)
             {
-                string random1 = DateTime.Now.ToString("yyyymmddhhmmss");
+                string random1 = DateTime.Now.ToString("yyyyMMddHHmmss");
                 string filelist = "files.txt";
                 Debug.Log("LoadUpdate" + filelist);
 
@@ -300,7 +302,7 @@ public class AssetMgr
         string dataPath = Util.DataPath;
         string url = AppConst.WebUrl;
 
-        random = DateTime.Now.ToString("yyyymmddhhmmss");
+        random = DateTime.Now.ToString("yyyyMMddHHmmss");
         random = "?v=" + random;
         string listUrl = url + "files.txt" + random;
         Debug.Log("LoadUpdate---->>>" + listUrl);
@@ -315,6 +317,7 @@ public class AssetMgr
 
         if (www.isNetworkError || www.isHttpError)
         {
+            www.Dispose();
             StaticLoadingResWin.SetIndex();
             StaticLoadingResWin.instance.OnUpdateFailed(listUrl);
             yield break;
@@ -353,6 +356,7 @@ public class AssetMgr
 
             remoteMd5Map.Clear();
             string filesText = www.downloadHandler.text;
+            www.Dispose();
             SetFileMap(filesText);
 
             if (checkNext)
@@ -700,6 +704,10 @@ public class AssetMgr
                         GameFGUI<LoadingWin>.instance.ShowUI("正在加载配置数据。。。", tloader, 50);
                     }
                 }
+                else
+                {
+                    LoadLua();
+                }
             }
             else
             {
@@ -719,6 +727,7 @@ public class AssetMgr
     private static void LoadXmlError2(LoaderBytesVO loader)
     {
         Debug.Log("加载网络Server.xml出错" + loader);
+        LoadLua();
     }
 
     private static void LoadLua()
@@ -957,7 +966,12 @@ public class AssetMgr
         }
         string file = dataPath + urlName;
         Debug.Log("LoadDataPath==" + file);
-        if (!File.Exists(file))
+        bool inPackage = false;
+#if UNITY_ANDROID && !UNITY_EDITOR
+        //安卓包里的文件File.Exists找不到, AssetBundle.LoadFromFile能直接读
+        inPackage = AppConst.isHH && (typeof(AssetBundle) == type || typeof(GameObject) == type || typeof(Scene) == type);
+#endif
+        if (!inPackage && !File.Exists(file))
         {
             Debug.Log("本地找不到文件==" + file);
             return null;

@@ -129,6 +129,17 @@ public class StartUpTests : GameTest
 		Assert.Equal(Url + "protos.bytes?v=" + Util.md5Byte(files["protos.bytes"]), LoadingWin.instance.loader.resPath);
 		Assert.Equal("font", UIConfig.defaultFont);
 		Assert.False(Directory.Exists(Data));
+
+		// a Server.xml that fails to load, or that files.txt lacks, does not stop the start
+		File.Delete(root + "/web/Windows/Server.xml");
+		for (int i = 0; i < 2; i++)
+		{
+			logs.Clear();
+			AssetMgr.isLuaUpdate = false;
+			Start();
+			File.WriteAllLines(root + "/web/Windows/files.txt", File.ReadAllLines(root + "/web/Windows/files.txt").Where(l => !l.StartsWith("Server.xml")));
+		}
+		Assert.False(Logged("加载网络Server.xml出错"));
 	}
 
 	[Fact]
