@@ -28,7 +28,7 @@ public class SocketClient
 	public int maxDataSize = 1024 * 1024; //1M
 
 	private Socket m_socket;
-	private YLWebSocket.WebSocket m_webScoket;
+	private YLWebSocket.WebSocket m_webSocket;
 	//监听线程
 	private Thread ReceiveThread;
 	private bool isRs;
@@ -78,9 +78,9 @@ public class SocketClient
 	{
 		if(isWeb)
 		{
-			if(m_webScoket!=null && m_webScoket.state == YLWebSocket.WebSocket.State.Connected)
+			if(m_webSocket!=null && m_webSocket.state == YLWebSocket.WebSocket.State.Connected)
 			{
-				m_webScoket.Send(data);
+				m_webSocket.Send(data);
 			}
 		}
 		else
@@ -108,23 +108,23 @@ public class SocketClient
 
 		if(isWeb)
 		{
-			if(m_webScoket!=null)
+			if(m_webSocket!=null)
 			{
 				Close();
 			}
 
-			m_webScoket = YLWebSocket.WebSocketManager.instance.GetSocket(WebWs + strHost +":"+ nPort + Websocket);
+			m_webSocket = YLWebSocket.WebSocketManager.instance.GetSocket(WebWs + strHost +":"+ nPort + Websocket);
 
 			// Handlers are attached and Connect is called only for a socket in state None. A
 			// socket already connecting or connected is kept without adding handlers.
-			if(m_webScoket.state == YLWebSocket.WebSocket.State.None)
+			if(m_webSocket.state == YLWebSocket.WebSocket.State.None)
 			{
-				m_webScoket.onConnected += OnWebConnected;
-				m_webScoket.onClosed += OnWebClosed;
-				m_webScoket.onReceived += OnReceived;
+				m_webSocket.onConnected += OnWebConnected;
+				m_webSocket.onClosed += OnWebClosed;
+				m_webSocket.onReceived += OnReceived;
 
-				Debug.Log("connect to " + m_webScoket.address);
-				m_webScoket.Connect();
+				Debug.Log("connect to " + m_webSocket.address);
+				m_webSocket.Connect();
 			}
 		}
 		else
@@ -220,7 +220,7 @@ public class SocketClient
 				ReceiveThread =null;
 			}
 			
-			ReceiveThread = new Thread(ReceiveSorket);
+			ReceiveThread = new Thread(ReceiveSocket);
 			ReceiveThread.IsBackground = true;
 			isRs = true;
 			cDataBuff = null;
@@ -285,7 +285,7 @@ public class SocketClient
 	{
 		// A socket still in Connecting also counts as connected. The frame buffer is cleared so
 		// leftover bytes from an earlier connection don't prefix new frames.
-		if((m_webScoket!=null && m_webScoket.state == YLWebSocket.WebSocket.State.Connected) || (m_webScoket!=null && m_webScoket.state == YLWebSocket.WebSocket.State.Connecting))
+		if((m_webSocket!=null && m_webSocket.state == YLWebSocket.WebSocket.State.Connected) || (m_webSocket!=null && m_webSocket.state == YLWebSocket.WebSocket.State.Connecting))
 		{
 			cDataBuff = null;
 			ConnectrRs("onConnect");
@@ -303,9 +303,9 @@ public class SocketClient
 
 	public void OnWebClosed()
 	{
-		m_webScoket.onConnected -= OnWebConnected;
-		m_webScoket.onClosed -= OnWebClosed;
-		m_webScoket.onReceived -= OnReceived;
+		m_webSocket.onConnected -= OnWebConnected;
+		m_webSocket.onClosed -= OnWebClosed;
+		m_webSocket.onReceived -= OnReceived;
 		ConnectrRs("onClose");
 	}
 
@@ -318,7 +318,7 @@ public class SocketClient
 	}
 	public void OnReceived(byte[] rsData)
 	{
-		if (m_webScoket == null || m_webScoket.state != YLWebSocket.WebSocket.State.Connected)
+		if (m_webSocket == null || m_webSocket.state != YLWebSocket.WebSocket.State.Connected)
 		{
 			return;
 		}
@@ -344,7 +344,7 @@ public class SocketClient
 	/// Each pass reads until a read returns less than the full buffer, at most 50 reads, then hands
 	/// the joined bytes to readPacket. A read of 0 ends the thread without changing isRs.
 	/// </summary>
-	void ReceiveSorket(System.Object t_socket)
+	void ReceiveSocket(System.Object t_socket)
 	{
 		while (isRs)
 		{
@@ -361,7 +361,6 @@ public class SocketClient
 			}
 			try
 			{
-				int iCountReceived = 0;
 				byte[] data = null;
 				for (var i = 0; i < 50; i++)
 				{
@@ -381,7 +380,6 @@ public class SocketClient
 						Array.Copy(receiveBytes, 0, res, data.Length, length);
 						data = res;
 					}
-					iCountReceived += length;
 					if (length < maxDataSize)
 						break;
 				}
@@ -475,7 +473,7 @@ public class SocketClient
 		Array.Reverse(cmdLength);
 
 		int shortIndex = BitConverter.ToInt16(index, 0);
-		int cmdStatus = BitConverter.ToInt32(cmdID, 0);
+		int command = BitConverter.ToInt32(cmdID, 0);
 		int cmdItemLength = BitConverter.ToInt32(cmdLength, 0);
 
 		//协议长度超出范围,丢弃缓存数据
@@ -492,20 +490,19 @@ public class SocketClient
 			return;
 		}
 
-		int dl = data.Length;
 		// Frames with a command id of 0 or less are consumed but never queued.
-		if (cmdStatus > 0)
+		if (command > 0)
 		{
 			ProtobufMsg msg = null;
 			if (cmdItemLength > 0)
 			{
 				byte[] dataList = new byte[cmdItemLength];
 				Array.Copy(data, 10, dataList, 0, cmdItemLength);
-				msg = new ProtobufMsg(shortIndex, cmdStatus, dataList);
+				msg = new ProtobufMsg(shortIndex, command, dataList);
 			}
 			else
 			{
-				msg = new ProtobufMsg(shortIndex, cmdStatus, null);
+				msg = new ProtobufMsg(shortIndex, command, null);
 			}
 
 			lock (m_RecvLocker)
@@ -516,7 +513,7 @@ public class SocketClient
 		}
 
 		// Whatever follows this frame is parsed recursively, so one read can queue several frames.
-		int nDL = dl - (10 + cmdItemLength);
+		int nDL = data.Length - (10 + cmdItemLength);
 		if (nDL > 0)
 		{
 			byte[] newNewData = new byte[nDL];
@@ -578,15 +575,15 @@ public class SocketClient
 		isRs = false;
 		if(isWeb)
 		{
-			if(m_webScoket!=null)
+			if(m_webSocket!=null)
 			{
-				if (m_webScoket.state == YLWebSocket.WebSocket.State.Connecting || m_webScoket.state == YLWebSocket.WebSocket.State.Connected)
+				if (m_webSocket.state == YLWebSocket.WebSocket.State.Connecting || m_webSocket.state == YLWebSocket.WebSocket.State.Connected)
 				{
-					Debug.Log("close link " + m_webScoket.address);
-					m_webScoket.Close();
+					Debug.Log("close link " + m_webSocket.address);
+					m_webSocket.Close();
 				}
 				
-				m_webScoket = null;
+				m_webSocket = null;
 			}
 		}
 		else
@@ -617,14 +614,14 @@ public class SocketClient
 	{
 		if(isWeb)
 		{
-			if(m_webScoket==null)
+			if(m_webSocket==null)
 			{
 				return false;
 			}
 			else
 			{
 				// Connecting counts as open, so Reconnection leaves a pending WebSocket alone.
-				if(m_webScoket.state!=YLWebSocket.WebSocket.State.Connecting && m_webScoket.state != YLWebSocket.WebSocket.State.Connected)
+				if(m_webSocket.state!=YLWebSocket.WebSocket.State.Connecting && m_webSocket.state != YLWebSocket.WebSocket.State.Connected)
 				{
 					return false;
 				}
