@@ -63,8 +63,7 @@ public class AssetMgr
         LoadMonoBehaviour = monoBehaviour;
 
 
-        string xmlpath = "";
-        xmlpath = Application.streamingAssetsPath + "/";
+        string xmlpath = Application.streamingAssetsPath + "/";
         if (xmlpath != "")
         {
             xmlpath += "comfig/";
@@ -340,12 +339,12 @@ public class AssetMgr
             }
             else
             {
-                string sm5d = Util.md5file(tempFilePath);
-                string sm5f = Util.md5Byte(fileByte);
-                if (sm5d.Equals(sm5f))
+                string tempMd5 = Util.md5file(tempFilePath);
+                string filesMd5 = Util.md5Byte(fileByte);
+                if (tempMd5.Equals(filesMd5))
                 {
                     fileByte = null;
-                    Debug.Log("files-temp:::" + sm5f);
+                    Debug.Log("files-temp:::" + filesMd5);
                 }
                 else
                 {
@@ -441,9 +440,9 @@ public class AssetMgr
                         bool canUpdate = !File.Exists(localfile);
                         if (!canUpdate)
                         {
-                            string atlocalmd5 = keyValue[1].Trim();
+                            string remoteMd5 = keyValue[1].Trim();
                             string localmd5 = Util.md5file(localfile);
-                            canUpdate = !atlocalmd5.Equals(localmd5);
+                            canUpdate = !remoteMd5.Equals(localmd5);
                             if (canUpdate)
                             {
                                 File.Delete(localfile);
@@ -499,7 +498,7 @@ public class AssetMgr
                     {
                         fi.size = keyValue[2];
                     }
-                    string fkey = fi.bundleName.Split('.')[0] ?? "";
+                    string fkey = fi.bundleName.Split('.')[0];
                     fkey = fkey.ToLower();
                     fileVdataMap.Put(fkey, fi);
                 }
@@ -587,7 +586,6 @@ public class AssetMgr
             BeginDownload();
             return;
         }
-        string urlsss = AppConst.WebUrl;
         string[] keyValue = fileUrl.Split('|');
         string filename = keyValue[0];
         string localfile = (dataPath + filename).Trim();
@@ -598,7 +596,7 @@ public class AssetMgr
             return;
         }
 
-        string file = urlsss + keyValue[0] + random;
+        string file = AppConst.WebUrl + keyValue[0] + random;
         Debug.Log("正在下载文件>>>" + file);
         string showtext = "正在下载第" + cUpdataIndex.ToString() + "/" + length + "个文件";
         StaticLoadingResWin.instance.ShowMessage(showtext);
@@ -612,9 +610,9 @@ public class AssetMgr
         File.WriteAllBytes(loader.resName, r1.downloadHandler.data);
         if (remoteMd5Map.ContainsKey(loader.resName))
         {
-            string atla = remoteMd5Map.Get(loader.resName);
+            string remoteMd5 = remoteMd5Map.Get(loader.resName);
             string cmd5 = Util.md5file(loader.resName);
-            if (atla != cmd5)
+            if (remoteMd5 != cmd5)
             {
                 fileByte = null;//下载失败就不保存files-temp
                 StaticLoadingResWin.instance.OnUpdateFailed("");
@@ -672,13 +670,13 @@ public class AssetMgr
         {
             return null;
         }
-        return fileVdataMap[fileKey]; ;
+        return fileVdataMap[fileKey];
     }
 
     //获取文件夹信息
     public static FileVdataInfo GetFileBundleInfoAllName(string pathName)
     {
-        string fileKey = pathName.Split('.')[0] ?? "";
+        string fileKey = pathName.Split('.')[0];
         return GetFileBundleInfo(fileKey);
     }
 
@@ -693,12 +691,10 @@ public class AssetMgr
             string xmlStr = "Server.xml";
             if (AppConst.isWeb || AppConst.DynamicUpdate)
             {
-                string tV = "";
                 FileVdataInfo fv = GetFileBundleInfoAllName(xmlStr);
                 if (fv != null)
                 {
-                    tV = fv.vData;
-                    LoaderBytesVO tloader = LoadWeb(fv.bundleName, tV, typeof(TextAsset), LoadXmlCom2, null, LoadXmlError2);
+                    LoaderBytesVO tloader = LoadWeb(fv.bundleName, fv.vData, typeof(TextAsset), LoadXmlCom2, null, LoadXmlError2);
                     if (tloader != null)
                     {
                         GameFGUI<LoadingWin>.instance.ShowUI("正在加载配置数据。。。", tloader, 50);
@@ -741,12 +737,10 @@ public class AssetMgr
             }
             else if (AppConst.isWeb || AppConst.DynamicUpdate)
             {
-                string tV = "";
                 FileVdataInfo fv = GetFileBundleInfoAllName(pName);
                 if (fv != null)
                 {
-                    tV = fv.vData;
-                    LoaderBytesVO tloader = LoadWeb(fv.bundleName, tV, typeof(AssetBundle), LoadLuaCom);
+                    LoaderBytesVO tloader = LoadWeb(fv.bundleName, fv.vData, typeof(AssetBundle), LoadLuaCom);
                     if (tloader != null)
                     {
                         GameFGUI<LoadingWin>.instance.ShowUI("正在加载脚本数据。。。", tloader, 50);
@@ -777,12 +771,10 @@ public class AssetMgr
             }
             else if (AppConst.isWeb || AppConst.DynamicUpdate)
             {
-                string tV = "";
                 FileVdataInfo fv = GetFileBundleInfoAllName(pName);
                 if (fv != null)
                 {
-                    tV = fv.vData;
-                    LoaderBytesVO tloader = LoadWeb(fv.bundleName, tV, typeof(AssetBundle), LoadProtosCom);
+                    LoaderBytesVO tloader = LoadWeb(fv.bundleName, fv.vData, typeof(AssetBundle), LoadProtosCom);
                     if (tloader != null)
                     {
                         GameFGUI<LoadingWin>.instance.ShowUI("正在加载协议数据。。。", tloader, 50);
@@ -840,7 +832,7 @@ public class AssetMgr
     public static string FormatPath(string path)
     {
         if (string.IsNullOrEmpty(path)) return "";
-        return path.Replace('\\', '/').Replace('/', '/');
+        return path.Replace('\\', '/');
     }
 
     public static void LoadAndSetSprite(string path, object sprite)
@@ -1002,9 +994,7 @@ public class AssetMgr
                 }
                 else if (!ab.isStreamedSceneAssetBundle)
                 {
-                    object[] objs;
-                    UnityEngine.Object[] o = ab.LoadAllAssets();
-                    objs = o;
+                    UnityEngine.Object[] objs = ab.LoadAllAssets();
                     if (objs == null || objs.Length == 0)
                     {
                         Debug.Log(file + "资源出错");
@@ -1139,9 +1129,9 @@ public class AssetMgr
         bool canUpdate = !File.Exists(localfile);
         if (!canUpdate)
         {
-            string atlocalmd5 = v.Trim();
+            string remoteMd5 = v.Trim();
             string localmd5 = Util.md5file(localfile);
-            canUpdate = !atlocalmd5.Equals(localmd5);
+            canUpdate = !remoteMd5.Equals(localmd5);
             if (canUpdate)
             {
                 File.Delete(localfile);
@@ -1189,9 +1179,8 @@ public class AssetMgr
         {
             return LoadDataPath(fv.bundleName, pathName, resType, callback, target);
         }
-        string url = "";
         string v = fv.vData;
-        url = AppConst.WebUrl + fv.bundleName + "?v=" + v;
+        string url = AppConst.WebUrl + fv.bundleName + "?v=" + v;
         if (AppConst.isWeb || (AppConst.DynamicUpdate && !AppConst.isLoadFile))
         {
             return LoaderBytesVO.Load(url, pathName, resType, callback, target);
