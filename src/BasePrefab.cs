@@ -72,9 +72,9 @@ public abstract class BasePrefab:PrefabObject
 		}
 		else if(pathUrl!=null)
 		{
-			string[] patchs = pathUrl.Split(new char[]{'/'});
+			string[] paths = pathUrl.Split(new char[]{'/'});
 			// Without objName the holder takes the last path segment, e.g. "ui/Bag" gives "Bag".
-			this.gameObject.name = patchs[patchs.Length-1];
+			this.gameObject.name = paths[paths.Length-1];
 		}
 	}
 

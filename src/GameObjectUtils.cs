@@ -111,7 +111,7 @@ public class GameObjectUtils
         {
             return;
         }
-        SetPrefabPos(prefab, x, prefab.gameObject.transform.localPosition.y, prefab.gameObject.transform.localPosition.z);
+        SetPrefabPos(prefab, x, prefab.transform.localPosition.y, prefab.transform.localPosition.z);
     }
 	public static void SetPrefabPos(GameObject prefab,float x,float y,float z)
 	{
