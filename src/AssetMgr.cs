@@ -958,10 +958,11 @@ public class AssetMgr
         }
         string file = dataPath + urlName;
         Debug.Log("LoadDataPath==" + file);
+        bool isBundle = typeof(AssetBundle) == type || typeof(GameObject) == type || typeof(Scene) == type;
         bool inPackage = false;
 #if UNITY_ANDROID && !UNITY_EDITOR
         //安卓包里的文件File.Exists找不到, AssetBundle.LoadFromFile能直接读
-        inPackage = AppConst.isHH && (typeof(AssetBundle) == type || typeof(GameObject) == type || typeof(Scene) == type);
+        inPackage = AppConst.isHH && isBundle;
 #endif
         if (!inPackage && !File.Exists(file))
         {
@@ -969,7 +970,7 @@ public class AssetMgr
             return null;
         }
         LoaderBytesVO loaderBytesVO = new LoaderBytesVO(file, pathName, typeof(System.Object), callback, target);
-        if (typeof(AssetBundle) == type || typeof(GameObject) == type || typeof(Scene) == type)
+        if (isBundle)
         {
             if (AllLoaderMap.ContainsKey(pathName))
             {
