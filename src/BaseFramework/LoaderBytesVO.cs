@@ -40,10 +40,12 @@ namespace BaseFramework
 			UnityWebRequest www = UnityWebRequest.Get(resPath);
 			yield return www.SendWebRequest();
 			byte[] bytes = www.downloadHandler.data;
+			bool failed = www.isNetworkError || www.isHttpError;
+			string error = www.error;
 			www.Dispose();
-			if (www.isNetworkError || www.isHttpError)
+			if (failed)
 			{
-				Debug.LogError("加载出错==" + resPath + "==" + www.error);
+				Debug.LogError("加载出错==" + resPath + "==" + error);
 				if (errorFun != null)
 				{
 					errorFun(this);
